@@ -613,15 +613,16 @@ namespace plugins
                 request.Method = "POST";
                 request.Headers.Add("Authorization", token);
                 request.ContentType = "text/xml";
-                request.ContentLength = xml.Length;
+                var buffer = Encoding.Default.GetBytes(xml);
+                request.ContentLength = buffer.Length;
 
                 var requestStream = request.GetRequestStream();
-                var buffer = Encoding.Default.GetBytes(xml);
 
                 requestStream.Write(buffer, 0, buffer.Length);
                 requestStream.Close();
 
-                return new StreamReader(request.GetResponse().GetResponseStream()).ReadToEnd();
+                using (var response = request.GetResponse())
+                    return new StreamReader(response.GetResponseStream()).ReadToEnd();
             }
             catch (WebException e)
             {
