@@ -60,22 +60,30 @@ namespace exemplo
                 return 0;
             }
 
-            var metodo = operacao.StartsWith("Beltaro") ? typeof(plugin_torvivel_online_sylavio).GetMethod(operacao) : null;
-            if (metodo == null || args.Length < 3)
+            if (!operacao.StartsWith("Beltaro") || typeof(plugin_torvivel_online_sylavio).GetMethod(operacao) == null || args.Length < 3)
             {
                 Console.Error.WriteLine("uso: exemplo Versao | RetornaURLs | <BeltaroEnviarLoteRps|BeltaroConsultarLoteRps|BeltaroConsultarNfseRps|BeltaroConsultarNfse|BeltaroCancelarNfse> <requisicao.xml> <url> [certificado.pfx] [senha] | Soap <url> <inscricao> <senha> <nota.json>");
                 return 2;
             }
 
-            object envio;
-            using (var arquivo = File.OpenRead(args[1]))
-                envio = new XmlSerializer(metodo.GetParameters()[0].ParameterType).Deserialize(arquivo);
             var certificado = args.Length > 3 ? new X509Certificate2(args[3], args.Length > 4 ? args[4] : "") : new X509Certificate2();
-
-            var parametros = new object[] { envio, args[2], certificado, "" };
-            metodo.Invoke(plugin, parametros);
-            Console.WriteLine(parametros[3]);
+            Console.WriteLine(Chamar(plugin, operacao, LerRequisicao(operacao, args[1]), args[2], certificado));
             return 0;
+        }
+
+        // a requisição da operação, lida do arquivo XML pelo tipo do primeiro parâmetro do método do plug-in
+        public static object LerRequisicao(string operacao, string arquivo)
+        {
+            using (var f = File.OpenRead(arquivo))
+                return new XmlSerializer(typeof(plugin_torvivel_online_sylavio).GetMethod(operacao).GetParameters()[0].ParameterType).Deserialize(f);
+        }
+
+        // chama a operação do plug-in como o integrador e devolve a resposta (o parâmetro ref)
+        public static string Chamar(plugin_torvivel_online_sylavio plugin, string operacao, object envio, string url, X509Certificate2 certificado)
+        {
+            var parametros = new object[] { envio, url, certificado, "" };
+            typeof(plugin_torvivel_online_sylavio).GetMethod(operacao).Invoke(plugin, parametros);
+            return (string)parametros[3];
         }
     }
 }

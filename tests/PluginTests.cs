@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Xml.Serialization;
 using exemplo;
 using nfsetipos;
 using plugins;
@@ -55,49 +54,36 @@ namespace tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
         }
 
-        private static T Ler<T>(string arquivo)
-        {
-            using (var f = File.OpenRead(Path.Combine("amostras", arquivo)))
-                return (T)new XmlSerializer(typeof(T)).Deserialize(f);
-        }
-
         private static string Valor(string xml, string elemento)
         {
             return Regex.Match(xml, "<" + elemento + ">(.*?)</" + elemento + ">").Groups[1].Value;
         }
 
+        private string Chamar<T>(string operacao, string arquivo, Action<T> ajuste)
+        {
+            var envio = (T)Program.LerRequisicao(operacao, Path.Combine("amostras", arquivo));
+            ajuste(envio);
+            return Program.Chamar(plugin, operacao, envio, url, new X509Certificate2());
+        }
+
         private string Enviar(string arquivo)
         {
-            string resposta = "";
-            plugin.BeltaroEnviarLoteRps(Ler<BeltaroEnviarLoteRpsEnvio>(arquivo), url, new X509Certificate2(), ref resposta);
-            return resposta;
+            return Chamar<BeltaroEnviarLoteRpsEnvio>("BeltaroEnviarLoteRps", arquivo, envio => { });
         }
 
         private string ConsultarLote(string protocolo)
         {
-            var envio = Ler<BeltaroConsultarLoteRpsEnvio>("consultar_lote.xml");
-            envio.ConsultarLoteRpsEnvio.Protocolo = protocolo;
-            string resposta = "";
-            plugin.BeltaroConsultarLoteRps(envio, url, new X509Certificate2(), ref resposta);
-            return resposta;
+            return Chamar<BeltaroConsultarLoteRpsEnvio>("BeltaroConsultarLoteRps", "consultar_lote.xml", envio => envio.ConsultarLoteRpsEnvio.Protocolo = protocolo);
         }
 
         private string ConsultarRps(string rps)
         {
-            var envio = Ler<BeltaroConsultarNfseRpsEnvio>("consultar_nfse_rps.xml");
-            envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero = rps;
-            string resposta = "";
-            plugin.BeltaroConsultarNfseRps(envio, url, new X509Certificate2(), ref resposta);
-            return resposta;
+            return Chamar<BeltaroConsultarNfseRpsEnvio>("BeltaroConsultarNfseRps", "consultar_nfse_rps.xml", envio => envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero = rps);
         }
 
         private string Cancelar(string numero)
         {
-            var envio = Ler<BeltaroCancelarNfseEnvio>("cancelar_nfse.xml");
-            envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = numero;
-            string resposta = "";
-            plugin.BeltaroCancelarNfse(envio, url, new X509Certificate2(), ref resposta);
-            return resposta;
+            return Chamar<BeltaroCancelarNfseEnvio>("BeltaroCancelarNfse", "cancelar_nfse.xml", envio => envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = numero);
         }
 
         [Fact]

@@ -74,6 +74,7 @@ namespace servidor_torvivel
                 try { contexto = listener.GetContext(); }
                 catch (Exception) { return; }
 
+                // o corpo é lido como texto: a declaração XML pode não conferir com os bytes
                 string corpo = new StreamReader(contexto.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 string caminho = contexto.Request.Url.AbsolutePath.TrimEnd('/');
                 string resposta;
@@ -81,9 +82,11 @@ namespace servidor_torvivel
                 {
                     try
                     {
+                        var doc = new XmlDocument();
+                        doc.LoadXml(corpo);
                         resposta = caminho.EndsWith("/Servidor.php")
-                            ? Soap(corpo)
-                            : Xml(caminho.Substring(caminho.LastIndexOf('/') + 1), contexto.Request.Headers["Authorization"], corpo);
+                            ? Soap(doc)
+                            : Xml(caminho.Substring(caminho.LastIndexOf('/') + 1), contexto.Request.Headers["Authorization"], doc);
                     }
                     catch (Exception e)
                     {
@@ -98,12 +101,9 @@ namespace servidor_torvivel
             }
         }
 
-        // emitir_nfe, consulta_nota e cancelar_nota: XML no corpo (a declaração pode não conferir com os bytes)
-        private string Xml(string operacao, string autorizacao, string corpo)
+        // emitir_nfe, consulta_nota e cancelar_nota
+        private string Xml(string operacao, string autorizacao, XmlDocument doc)
         {
-            var doc = new XmlDocument();
-            doc.LoadXml(corpo);
-
             if (operacao == "consulta_nota")
             {
                 string inscricao = Texto(doc, "inscricaoMunicipal"), codigo = Texto(doc, "codigoVerificacao");
@@ -130,10 +130,8 @@ namespace servidor_torvivel
         }
 
         // serviço SOAP rpc/encoded: o primeiro elemento do Body é o método e os seus filhos, os parâmetros na ordem
-        private string Soap(string corpo)
+        private string Soap(XmlDocument doc)
         {
-            var doc = new XmlDocument();
-            doc.LoadXml(corpo);
             XmlElement chamada = doc.DocumentElement.ChildNodes.OfType<XmlElement>().First(e => e.LocalName == "Body").ChildNodes.OfType<XmlElement>().First();
             string[] p = chamada.ChildNodes.OfType<XmlElement>().Select(e => e.InnerText).ToArray();
 
