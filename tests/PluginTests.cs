@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
@@ -97,6 +98,25 @@ namespace tests
 
             string consulta2 = ConsultarLote(Valor(Enviar("enviar_lote_102.xml"), "Protocolo"));
             Assert.Equal(int.Parse(Valor(consulta1, "Numero")) + 1, int.Parse(Valor(consulta2, "Numero")));
+
+            // lote com dois RPS (101 e 103), numa cultura que não escreve a data como dd/MM/yyyy
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            var lote = (BeltaroEnviarLoteRpsEnvio)Program.LerRequisicao("BeltaroEnviarLoteRps", "amostras/enviar_lote_101.xml");
+            var outro = (BeltaroEnviarLoteRpsEnvio)Program.LerRequisicao("BeltaroEnviarLoteRps", "amostras/enviar_lote_101.xml");
+            outro.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = "103";
+            lote.EnviarLoteRpsEnvio.LoteRps.ListaRps = new[] { lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[0], outro.EnviarLoteRpsEnvio.LoteRps.ListaRps[0] };
+            lote.ComplementoRps = new[] { lote.ComplementoRps[0], outro.ComplementoRps[0] };
+            lote.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps = 2;
+
+            string xml = plugin.ConverteEnviarLoteRpsEnvio(lote);
+            Assert.Equal(new[] { "101", "103" }, Regex.Matches(xml, "<numeroRps>(.*?)<").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Contains("<dataEmissao>10-12-2026</dataEmissao>", xml);
+            Assert.Equal("Avenida Independência", Regex.Match(xml, "<dadosServico>\\s*<logradouro>(.*?)<").Groups[1].Value);
+            Assert.Contains("<cidade>3556701</cidade>", xml);
+
+            string resposta = Program.Chamar(plugin, "BeltaroEnviarLoteRps", lote, url, new X509Certificate2());
+            Assert.Equal("101", Valor(resposta, "NumeroLote"));
+            Assert.Equal("4", Valor(ConsultarLote(Valor(resposta, "Protocolo")), "Situacao"));
         }
 
         [Fact]
@@ -104,6 +124,7 @@ namespace tests
         {
             string protocolo = Valor(Enviar("enviar_lote_101.xml"), "Protocolo");
             string numero = Valor(ConsultarLote(protocolo), "Numero");
+            Assert.NotEqual("", numero);
 
             string resposta = ConsultarRps("101");
             Assert.Equal(numero, Valor(resposta, "Numero"));

@@ -367,17 +367,16 @@ namespace plugins
 
             dest.Items = new nfeNotaFiscal[orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps];
 
-            torvivel_online_sylavio.nfeNotaFiscal Items = new torvivel_online_sylavio.nfeNotaFiscal();
-            Items.dadosPrestador = new nfeNotaFiscalDadosPrestador[orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps];
-            Items.dadosServico = new nfeNotaFiscalDadosServico[orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps];
-            Items.dadosTomador = new nfeNotaFiscalDadosTomador[orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps];
-            Items.detalheServico = new nfeNotaFiscalDetalheServico[orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps];
-
             for (int i = 0; i < orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps; i++)
             {
+                torvivel_online_sylavio.nfeNotaFiscal Items = new torvivel_online_sylavio.nfeNotaFiscal();
+                Items.dadosPrestador = new nfeNotaFiscalDadosPrestador[1];
+                Items.dadosServico = new nfeNotaFiscalDadosServico[1];
+                Items.dadosTomador = new nfeNotaFiscalDadosTomador[1];
+                Items.detalheServico = new nfeNotaFiscalDetalheServico[1];
 
                 global::nfsetipos.tcInfRps Rps = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps;
-                string dataEmissao = Rps.DataEmissao.ToString();
+                string dataEmissao = Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                 string dataEmissaoF = FormatDate(dataEmissao, "dd/MM/yyyy HH:mm:ss");
                 global::nfsetipos.tcDadosServico serv = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico;
                 global::nfsetipos.tcValores val = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.IBSCBS.valores;
@@ -396,19 +395,19 @@ namespace plugins
                 dadosPrestadorItems.loteRps = Rps.IdentificacaoRps.Tipo.ToString();
                 dadosPrestadorItems.numeroRps = Rps.IdentificacaoRps.Numero;
 
-                Items.dadosPrestador.SetValue(dadosPrestadorItems, i);
+                Items.dadosPrestador.SetValue(dadosPrestadorItems, 0);
 
                 torvivel_online_sylavio.nfeNotaFiscalDadosServico dadosServicoItems = new torvivel_online_sylavio.nfeNotaFiscalDadosServico();
                 dadosServicoItems.bairro = endereco.Bairro;
                 dadosServicoItems.cep = enderecocep;
                 dadosServicoItems.cidade = cidadePrestador;
                 dadosServicoItems.complemento = endereco.Complemento;
-                dadosServicoItems.logradouro = cidadePrestador;
+                dadosServicoItems.logradouro = endereco.Endereco;
                 dadosServicoItems.numero = endereco.Numero;
                 dadosServicoItems.pais = "Brasil";
                 dadosServicoItems.uf = endereco.Uf;
 
-                Items.dadosServico.SetValue(dadosServicoItems, i);
+                Items.dadosServico.SetValue(dadosServicoItems, 0);
 
                 torvivel_online_sylavio.nfeNotaFiscalDetalheServico detalheServicoItems = new torvivel_online_sylavio.nfeNotaFiscalDetalheServico();
                 detalheServicoItems.cofins = serv.Valores.ValorCofins.ToString().Replace(",", ".");
@@ -450,7 +449,7 @@ namespace plugins
 
 
 
-                Items.detalheServico.SetValue(detalheServicoItems, i);
+                Items.detalheServico.SetValue(detalheServicoItems, 0);
 
 
                 nfeNotaFiscalDadosTomador dadosTomadorItems = new torvivel_online_sylavio.nfeNotaFiscalDadosTomador();
@@ -481,13 +480,13 @@ namespace plugins
 
                         dadosTomadorItems.bairro = tomador.Endereco.Bairro;
                         dadosTomadorItems.cep = enderecoceptomador;
-                        dadosTomadorItems.cidade = tomador.Endereco.Endereco;
+                        dadosTomadorItems.cidade = tomador.Endereco.CodigoMunicipio.ToString();
                         dadosTomadorItems.complemento = tomador.Endereco.Complemento;
                         dadosTomadorItems.logradouro = tomador.Endereco.Endereco;
                     }
                 }
 
-                Items.dadosTomador.SetValue(dadosTomadorItems, i);
+                Items.dadosTomador.SetValue(dadosTomadorItems, 0);
                 dest.Items.SetValue(Items, i);
             }
 
@@ -594,10 +593,10 @@ namespace plugins
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             var namespaces = new XmlSerializerNamespaces();
             namespaces.Add(string.Empty, string.Empty);
-            using (var sw = new StringWriter())
+            using (var ms = new MemoryStream())
             {
-                serializer.Serialize(sw, obj, namespaces);
-                return sw.ToString();
+                serializer.Serialize(new StreamWriter(ms, new UTF8Encoding(false)), obj, namespaces);
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
 
@@ -613,7 +612,7 @@ namespace plugins
                 request.Method = "POST";
                 request.Headers.Add("Authorization", token);
                 request.ContentType = "text/xml";
-                var buffer = Encoding.Default.GetBytes(xml);
+                var buffer = Encoding.UTF8.GetBytes(xml);
                 request.ContentLength = buffer.Length;
 
                 var requestStream = request.GetRequestStream();

@@ -141,6 +141,7 @@ namespace nfsetipos
         public string Numero;
         public string Complemento;
         public string Bairro;
+        public int CodigoMunicipio;
         public string Uf;
         public string Cep;
     }

@@ -74,16 +74,15 @@ namespace servidor_torvivel
                 try { contexto = listener.GetContext(); }
                 catch (Exception) { return; }
 
-                // o corpo é lido como texto: a declaração XML pode não conferir com os bytes
-                string corpo = new StreamReader(contexto.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 string caminho = contexto.Request.Url.AbsolutePath.TrimEnd('/');
                 string resposta;
                 lock (notas)
                 {
                     try
                     {
+                        // os bytes do corpo são lidos na codificação que a declaração XML diz
                         var doc = new XmlDocument();
-                        doc.LoadXml(corpo);
+                        doc.Load(contexto.Request.InputStream);
                         resposta = caminho.EndsWith("/Servidor.php")
                             ? Soap(doc)
                             : Xml(caminho.Substring(caminho.LastIndexOf('/') + 1), contexto.Request.Headers["Authorization"], doc);
@@ -121,7 +120,12 @@ namespace servidor_torvivel
             {
                 if (!MesmaInscricao(empresa.InscricaoMunicipal, Texto(doc, "im")))
                     return Recusa("403", "Inscrição municipal do prestador não confere com o token");
-                return Confirmacao(Emitir(empresa, Texto(doc, "numeroRps")));
+                // uma nota por notaFiscal, cada uma com um só dadosPrestador, dadosTomador, dadosServico e detalheServico
+                var notasFiscais = doc.GetElementsByTagName("notaFiscal").OfType<XmlElement>().ToList();
+                string repetido = notasFiscais.SelectMany(n => n.ChildNodes.OfType<XmlElement>().GroupBy(e => e.Name).Where(g => g.Count() > 1).Select(g => g.Key)).FirstOrDefault();
+                if (repetido != null)
+                    return Recusa("400", "Nota fiscal com mais de um " + repetido);
+                return Confirmacao(notasFiscais.Select(n => Emitir(empresa, n["dadosPrestador"]?["numeroRps"]?.InnerText)).ToArray());
             }
             if (operacao == "cancelar_nota")
                 return Confirmacao(Cancelar(empresa, Texto(doc, "numeroNota")));
@@ -203,10 +207,10 @@ namespace servidor_torvivel
             return empresa;
         }
 
-        private string Confirmacao(Nota nota)
+        private string Confirmacao(params Nota[] notas)
         {
-            return "<retorno><statusEmissao>200</statusEmissao><numeroRps>" + SecurityElement.Escape(nota.Rps) + "</numeroRps><numeroNota>" + nota.Numero +
-                   "</numeroNota><codigoVerificacao>" + nota.CodigoVerificacao + "</codigoVerificacao></retorno>";
+            return "<retorno><statusEmissao>200</statusEmissao>" + string.Concat(notas.Select(nota => "<numeroRps>" + SecurityElement.Escape(nota.Rps) + "</numeroRps><numeroNota>" + nota.Numero +
+                   "</numeroNota><codigoVerificacao>" + nota.CodigoVerificacao + "</codigoVerificacao>")) + "</retorno>";
         }
 
         private string Json(Nota nota)
