@@ -94,7 +94,7 @@ namespace plugins
                     var codigoVerificacao = doc.GetElementsByTagName("codigoVerificacao", "*");
 
                     string cnpjPrestador = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
-                    string numeroNotaValor = numeroRps[0].InnerText;
+                    string numeroRpsValor = numeroRps[0].InnerText;
                     string codigoVerificacaoValor = codigoVerificacao[0].InnerText;
                     string outputDataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 
@@ -107,7 +107,7 @@ namespace plugins
                             Directory.CreateDirectory(dir);
                         }
 
-                        string nomeArquivo = $"{numeroNotaValor}.xml";
+                        string nomeArquivo = $"{numeroRpsValor}.xml";
                         string caminhoCompleto = Path.Combine(dir, nomeArquivo);
 
                         Log.WriteLine($"Gravando nota em: {caminhoCompleto}");
@@ -173,9 +173,9 @@ namespace plugins
 
                 var doc = new System.Xml.XmlDocument();
                 doc.LoadXml(resp);
-                var validity = doc.GetElementsByTagName("notaExiste", "*");
+                var notaExiste = doc.GetElementsByTagName("notaExiste", "*");
 
-                if (validity.Count > 0 && validity[0].InnerText.Equals("Sim", StringComparison.OrdinalIgnoreCase))
+                if (notaExiste.Count > 0 && notaExiste[0].InnerText.Equals("Sim", StringComparison.OrdinalIgnoreCase))
                 {
                     var numeroNota = doc.GetElementsByTagName("numeroNota", "*");
                     var codigoVerificacao = doc.GetElementsByTagName("codVerificacao", "*");
@@ -203,14 +203,14 @@ namespace plugins
 
             String cnpj = envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item;
             String numero = envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero.TrimEnd();
-            string dir = Path.Combine(@"lotes", cnpj, numero + ".xml");
+            string arquivo = Path.Combine(@"lotes", cnpj, numero + ".xml");
 
-            Log.WriteLine("Lendo nota em: " + dir);
+            Log.WriteLine("Lendo nota em: " + arquivo);
             String resp = "";
             try
             {
                 // Read the file as one string.
-                using (System.IO.StreamReader myFile = new System.IO.StreamReader(dir, System.Text.Encoding.UTF8))
+                using (System.IO.StreamReader myFile = new System.IO.StreamReader(arquivo, System.Text.Encoding.UTF8))
                 {
                     resp = myFile.ReadToEnd().Trim();
                 }
@@ -369,11 +369,11 @@ namespace plugins
 
             for (int i = 0; i < orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps; i++)
             {
-                torvivel_online_sylavio.nfeNotaFiscal Items = new torvivel_online_sylavio.nfeNotaFiscal();
-                Items.dadosPrestador = new nfeNotaFiscalDadosPrestador[1];
-                Items.dadosServico = new nfeNotaFiscalDadosServico[1];
-                Items.dadosTomador = new nfeNotaFiscalDadosTomador[1];
-                Items.detalheServico = new nfeNotaFiscalDetalheServico[1];
+                torvivel_online_sylavio.nfeNotaFiscal notaFiscal = new torvivel_online_sylavio.nfeNotaFiscal();
+                notaFiscal.dadosPrestador = new nfeNotaFiscalDadosPrestador[1];
+                notaFiscal.dadosServico = new nfeNotaFiscalDadosServico[1];
+                notaFiscal.dadosTomador = new nfeNotaFiscalDadosTomador[1];
+                notaFiscal.detalheServico = new nfeNotaFiscalDetalheServico[1];
 
                 global::nfsetipos.tcInfRps Rps = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Rps;
                 string dataEmissao = Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
@@ -382,7 +382,7 @@ namespace plugins
                 global::nfsetipos.tcValores val = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.IBSCBS.valores;
                 global::nfsetipos.tcEndereco endereco = orig.ComplementoLote.DadosPrestador.Endereco;
                 string cidadePrestador = orig.ComplementoLote.NomeMunicipioPrestador;
-                string cmb_desconto_incondicionado = orig.ComplementoRps[i].Observacao;
+                string observacao = orig.ComplementoRps[i].Observacao;
                 global::nfsetipos.tcDadosTomador tomador = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Tomador;
 
                 string cepPart1 = endereco.Cep.Substring(0, 5);
@@ -395,7 +395,7 @@ namespace plugins
                 dadosPrestadorItems.loteRps = Rps.IdentificacaoRps.Tipo.ToString();
                 dadosPrestadorItems.numeroRps = Rps.IdentificacaoRps.Numero;
 
-                Items.dadosPrestador.SetValue(dadosPrestadorItems, 0);
+                notaFiscal.dadosPrestador.SetValue(dadosPrestadorItems, 0);
 
                 torvivel_online_sylavio.nfeNotaFiscalDadosServico dadosServicoItems = new torvivel_online_sylavio.nfeNotaFiscalDadosServico();
                 dadosServicoItems.bairro = endereco.Bairro;
@@ -407,7 +407,7 @@ namespace plugins
                 dadosServicoItems.pais = "Brasil";
                 dadosServicoItems.uf = endereco.Uf;
 
-                Items.dadosServico.SetValue(dadosServicoItems, 0);
+                notaFiscal.dadosServico.SetValue(dadosServicoItems, 0);
 
                 torvivel_online_sylavio.nfeNotaFiscalDetalheServico detalheServicoItems = new torvivel_online_sylavio.nfeNotaFiscalDetalheServico();
                 detalheServicoItems.cofins = serv.Valores.ValorCofins.ToString().Replace(",", ".");
@@ -439,7 +439,7 @@ namespace plugins
                 }
                 detalheServicoItems.item[0].descricao = serv.Discriminacao;
                 detalheServicoItems.item[0].valor = serv.Valores.ValorServicos.ToString().Replace(",", ".");
-                detalheServicoItems.obs = cmb_desconto_incondicionado;
+                detalheServicoItems.obs = observacao;
                 detalheServicoItems.pisPasep = serv.Valores.ValorPis.ToString().Replace(",", ".");
 
 
@@ -449,7 +449,7 @@ namespace plugins
 
 
 
-                Items.detalheServico.SetValue(detalheServicoItems, 0);
+                notaFiscal.detalheServico.SetValue(detalheServicoItems, 0);
 
 
                 nfeNotaFiscalDadosTomador dadosTomadorItems = new torvivel_online_sylavio.nfeNotaFiscalDadosTomador();
@@ -486,8 +486,8 @@ namespace plugins
                     }
                 }
 
-                Items.dadosTomador.SetValue(dadosTomadorItems, 0);
-                dest.Items.SetValue(Items, i);
+                notaFiscal.dadosTomador.SetValue(dadosTomadorItems, 0);
+                dest.Items.SetValue(notaFiscal, i);
             }
 
             String x = ObjectToXml(dest);
@@ -507,26 +507,26 @@ namespace plugins
             cancela_nfse.nfe dest = new global::cancela_nfse.nfe();
 
             dest.Items = new global::cancela_nfse.nfeCancelaNota[1];
-            global::cancela_nfse.nfeCancelaNota Items = new cancela_nfse.nfeCancelaNota();
+            global::cancela_nfse.nfeCancelaNota cancelaNota = new cancela_nfse.nfeCancelaNota();
 
             global::nfsetipos.tcInfPedidoCancelamento infPedidoCancelamento = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento;
 
-            Items.codigoMotivo = infPedidoCancelamento.CodigoCancelamento.ToString();
+            cancelaNota.codigoMotivo = infPedidoCancelamento.CodigoCancelamento.ToString();
 
             if (infPedidoCancelamento.IdentificacaoNfse.Numero.Length > 6)
             {
                 string numero = infPedidoCancelamento.IdentificacaoNfse.Numero;
-                string concat = numero.Substring(numero.Length - 4) ;
+                string ultimosDigitos = numero.Substring(numero.Length - 4) ;
                 
-                Items.numeroNota = concat.TrimStart('0');
+                cancelaNota.numeroNota = ultimosDigitos.TrimStart('0');
             }
             else
             {
-                Items.numeroNota = infPedidoCancelamento.IdentificacaoNfse.Numero;
+                cancelaNota.numeroNota = infPedidoCancelamento.IdentificacaoNfse.Numero;
 
 
             }
-            dest.Items.SetValue(Items, 0);
+            dest.Items.SetValue(cancelaNota, 0);
 
             return ObjectToXml(dest);
         }
