@@ -90,17 +90,14 @@ namespace plugins
                 if (doc.GetElementsByTagName("statusEmissao", "*")[0].InnerText.Equals("200", StringComparison.OrdinalIgnoreCase))
                 {
                     var numeroRps = doc.GetElementsByTagName("numeroRps", "*");
-                    var numeroNota = doc.GetElementsByTagName("numeroNota", "*");
                     var codigoVerificacao = doc.GetElementsByTagName("codigoVerificacao", "*");
 
-                    string cnpjPrestador = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
                     string numeroRpsValor = numeroRps[0].InnerText;
                     string codigoVerificacaoValor = codigoVerificacao[0].InnerText;
-                    string outputDataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 
                     try
                     {
-                        string dir = Path.Combine(@"lotes", cnpjPrestador);
+                        string dir = Path.Combine(@"lotes", cnpj);
 
                         if (!Directory.Exists(dir))
                         {
@@ -124,9 +121,9 @@ namespace plugins
 
                     var ret = new StringBuilder();
                     ret.Append("<?xml version=\"1.0\" encoding=\"iso-8859-1\"?><EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\">");
-                    ret.Append($"<NumeroLote>{numeroRps[0].InnerText}</NumeroLote>");
+                    ret.Append($"<NumeroLote>{numeroRpsValor}</NumeroLote>");
                     ret.Append($"<DataRecebimento>{DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")}</DataRecebimento>");
-                    ret.Append($"<Protocolo>{codigoVerificacao[0].InnerText}</Protocolo>");
+                    ret.Append($"<Protocolo>{codigoVerificacaoValor}</Protocolo>");
                     ret.Append("</EnviarLoteRpsResposta>");
 
                     resposta = ret.ToString();
@@ -349,8 +346,7 @@ namespace plugins
             consulta_nfse.consulta dest = new consulta_nfse.consulta();
             dest.codigoVerificacao = orig.ConsultarLoteRpsEnvio.Protocolo;
             dest.inscricaoMunicipal = orig.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
-            String x = ObjectToXml(dest);
-            return x;
+            return ObjectToXml(dest);
         }
 
         public consulta_nfse.consulta ConverteConsultarNfseRpsEnvio(nfsetipos.BeltaroConsultarNfseRpsEnvio orig)
@@ -490,8 +486,7 @@ namespace plugins
                 dest.Items.SetValue(notaFiscal, i);
             }
 
-            String x = ObjectToXml(dest);
-            return x;
+            return ObjectToXml(dest);
         }
 
         public consulta_nfse.consulta ConverteConsultarNfseEnvio(nfsetipos.BeltaroConsultarNfseEnvio orig)
@@ -627,7 +622,7 @@ namespace plugins
             {
                 if (e.Response != null)
                 {
-                    using (HttpWebResponse errorResponse = (HttpWebResponse)e.Response)
+                    using (var errorResponse = e.Response)
                     {
                         using (StreamReader reader = new StreamReader(errorResponse.GetResponseStream()))
                         {
